@@ -288,9 +288,8 @@ namespace mOsp2To3
             string q = query;
             foreach (string table in tables)
             {
-                // Contains is case-sensitive, so a query using only the lowercase name is
-                // qualified only if the exact-case name also appears.
-                if (q.Contains(table))
+                // A query using only the lowercase name is qualified too.
+                if (q.Contains(table) || q.Contains(table.ToLower()))
                     q = replaceAllPerms(q, table);
             }
             return q;
