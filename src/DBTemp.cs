@@ -372,9 +372,9 @@ namespace mOsp2To3
 
 
 
-            // Always overwrites the default above. The empty result GetParameter gives on failure
-            // makes the Version constructor throw.
-            databaseVersion = GetParameter(null, "databaseVersion");
+            // The empty result GetParameter gives on a missing row or a failure keeps the default above.
+            string storedVersion = GetParameter(null, "databaseVersion");
+            if (storedVersion != "") databaseVersion = storedVersion;
 		    Version dbVersion = new Version(databaseVersion);
 		    return programVersion.CompareTo(dbVersion);
 	    }

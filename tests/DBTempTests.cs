@@ -121,7 +121,7 @@ namespace mOsp2To3.Tests
             db.SetDatabaseProgramVersion();
             Assert.Equal(0, db.CompareProgramVersionToDatabase());
             db.Exec("delete * from Parameters");
-            Assert.ThrowsAny<Exception>(() => db.CompareProgramVersionToDatabase());
+            Assert.Equal(typeof(DBTemp).Assembly.GetName().Version.CompareTo(new Version("1.0.0.0")), db.CompareProgramVersionToDatabase());
         }
     }
 }
