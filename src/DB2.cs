@@ -11,7 +11,8 @@ namespace mOsp2To3
 	/// </summary>
 	public class DB2
 	{
-        public const string AdminPassword = "admin09825";
+        // Read from the caller's App.config (appSettings, key AdminPassword), not kept in the assembly.
+        public static readonly string AdminPassword = System.Configuration.ConfigurationManager.AppSettings["AdminPassword"];
 
 		public static string Logged = "admin";
 		public static string currencyFormat = "##############0.0000";
