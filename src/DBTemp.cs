@@ -353,10 +353,14 @@ namespace mOsp2To3
 		    output = output.Replace("(`"+tableName.ToLower()+"`."    , "("+databaseName+dboName+"["+tableName+"].")  ;
 
 		    // A name at the very end has no trailing delimiter, so it is handled separately after
-		    // a space or comma.
+		    // a space or comma, in either case.
 		    if(output.Substring(output.Length-tableName.Length-1,tableName.Length+1)==" "+tableName)
 			    output = output.Remove(output.Length-tableName.Length,tableName.Length)+databaseName+dboName+"["+tableName+"]";
 		    else if(output.Substring(output.Length-tableName.Length-1,tableName.Length+1)=="," + tableName)
+			    output = output.Remove(output.Length-tableName.Length,tableName.Length)+databaseName+dboName+"["+tableName+"]";
+		    else if(output.Substring(output.Length-tableName.Length-1,tableName.Length+1)==" "+tableName.ToLower())
+			    output = output.Remove(output.Length-tableName.Length,tableName.Length)+databaseName+dboName+"["+tableName+"]";
+		    else if(output.Substring(output.Length-tableName.Length-1,tableName.Length+1)=="," + tableName.ToLower())
 			    output = output.Remove(output.Length-tableName.Length,tableName.Length)+databaseName+dboName+"["+tableName+"]";
 
 		    return output;

@@ -92,6 +92,7 @@ namespace mOsp2To3.Tests
             Assert.Equal("select * from " + p + "," + g, db.SetTablesNames("select * from Pokoje,Goscie"));
             Assert.Equal("select " + p + ".Id from " + p + " where Id=1", db.SetTablesNames("select pokoje.Id from pokoje where Id=1"));
             Assert.Equal("select count(*) from (" + p + ")", db.SetTablesNames("select count(*) from (`Pokoje`)"));
+            Assert.Equal("select * from " + g + "," + p, db.SetTablesNames("select * from goscie,pokoje"));
             Assert.Equal("select * from Magazyn", db.SetTablesNames("select * from Magazyn"));
             Assert.Equal("select * from PokojeTypy", db.SetTablesNames("select * from PokojeTypy"));
 
