@@ -358,9 +358,8 @@ namespace mOsp2To3
 			    output = output.Remove(output.Length-tableName.Length,tableName.Length)+databaseName+dboName+"["+tableName+"]";
 		    else if(output.Substring(output.Length-tableName.Length-1,tableName.Length+1)=="," + tableName)
 			    output = output.Remove(output.Length-tableName.Length,tableName.Length)+databaseName+dboName+"["+tableName+"]";
-		    else if(output.Substring(output.Length-tableName.Length-1,tableName.Length+1)==" "+tableName.ToLower())
-			    output = output.Remove(output.Length-tableName.Length,tableName.Length)+databaseName+dboName+"["+tableName+"]";
-		    else if(output.Substring(output.Length-tableName.Length-1,tableName.Length+1)=="," + tableName.ToLower())
+		    else if(output.Substring(output.Length-tableName.Length-1,tableName.Length+1)==" "+tableName.ToLower()
+			    || output.Substring(output.Length-tableName.Length-1,tableName.Length+1)=="," + tableName.ToLower())
 			    output = output.Remove(output.Length-tableName.Length,tableName.Length)+databaseName+dboName+"["+tableName+"]";
 
 		    return output;
