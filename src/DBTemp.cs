@@ -164,13 +164,11 @@ namespace mOsp2To3
         /// </summary>
         public void ExecInstallScript(String script)
         {
-            string[] separatingStrings = { ";\n" };
-            string[] lines = System.Text.RegularExpressions.Regex.Split(script, @";\n+|;\s+");
+            string[] statements = Regex.Split(script, @";\n+|;\s+");
 
-            foreach (string l2 in lines)
+            foreach (string statement in statements)
             {
-                string l=l2;
-                l = l.Trim();
+                string l = statement.Trim();
                 if (l != "")
                 {
                     Exec(l);
