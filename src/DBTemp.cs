@@ -215,15 +215,13 @@ namespace mOsp2To3
         public String AccessToMsSql(String query)
         {
             StringBuilder sb = new StringBuilder();
-            List<char> lq = new List<char>(query.ToCharArray());
-            List<char> rep = new List<char>();
 
             bool czy_otwarto = false;
-            foreach (char q in lq)
+            foreach (char c in query)
             {
                 // Backticks alternate between opening and closing, so `Pokoje` becomes [Pokoje].
                 // An unpaired backtick leaves a bracket unclosed.
-                if (q == '`')
+                if (c == '`')
                 {
                     if (!czy_otwarto)
                     {
@@ -238,7 +236,7 @@ namespace mOsp2To3
                 }
                 else
                 {
-                    sb.Append(q);
+                    sb.Append(c);
                 }
             }
 
